@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 
 using Aspose.Cells;
-using Aspose.Cells.Charts;
 using Aspose.Cells.Drawing;
 
 namespace AnalyzerExportFramework

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 
 using Aspose.Cells;
-using Aspose.Cells.Charts;
 using Aspose.Cells.Drawing;
 
 namespace AnalyzerExportFramework

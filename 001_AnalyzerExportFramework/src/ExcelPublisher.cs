@@ -1,6 +1,5 @@
 using System;
 using Aspose.Cells;
-using AnalyzerInterface;
 using System.IO;
 using Aspose.Cells.Drawing;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Aspose.Cells;
 using System.Threading;
-using AnalyzerInterface;
 
 using System.Drawing.Imaging;
 using Aspose.Slides;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using AnalyzerInterface;
 using EO.Pdf;
 
 namespace AnalyzerExportFramework

@@ -1,0 +1,7 @@
+namespace AnalyzerExportFramework
+{
+    public class ExportJob
+    {
+        public enum Type { PDF, XLS, JPG, PPT }
+    }
+}

@@ -1,0 +1,6 @@
+namespace AnalyzerExportFramework
+{
+    public class PPTExporter : PDFExporter
+    {
+    }
+}
