@@ -32,14 +32,6 @@ namespace AnalyzerExportFramework
             try
             {
                 this.Convert();
-                this.Finished = true;
-
-                // Several workers can finish at the same moment, so the lock lets only one of them
-                // run the exporter callback at a time.
-                lock (exporter)
-                {
-                    exporter.AsyncTaskCallback();
-                }
             }
             catch (Exception t)
             {
@@ -51,6 +43,14 @@ namespace AnalyzerExportFramework
             finally
             {
                 this.Finished = true;
+
+                // A failed worker reports too, so that Save stops waiting. Several workers can
+                // finish at the same moment, so the lock lets only one of them run the exporter
+                // callback at a time.
+                lock (exporter)
+                {
+                    exporter.AsyncTaskCallback();
+                }
             }
         }
 

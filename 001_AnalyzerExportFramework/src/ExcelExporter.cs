@@ -47,9 +47,9 @@ namespace AnalyzerExportFramework
                 }
                 // process report in parararel threads
                 this.SmartStartThreads();
-                // Polls every 200 ms until all workers report completion. There is no separate
-                // time limit here.
-                while (!asyncThreadsComplete)
+                // Polls every 200 ms until all workers report completion, failed ones included.
+                // With no worker there is nothing to wait for. There is no separate time limit here.
+                while (!asyncThreadsComplete && asyncThreads.Count > 0)
                 {
                     Thread.Sleep(200);
                     // wait all threads finished

@@ -33,22 +33,20 @@ namespace AnalyzerExportFramework
             try
             {
                 pdfDoc = pdfCreator.ConvertTaskToPDF(task, showHeader, showFooter, showMargin, useClientSize, timeout);
-                // This is set before the callback so the callback counts this job as done.
-                this.Finished = true;
-                lock(this.exporter) {
-                    exporter.AsyncTaskCallback();
-                }
             }
             catch (Exception e)
             {
-                // A failing job keeps its exception and never calls AsyncTaskCallback.
+                // A failing job keeps its exception, and PDFExporter rethrows it.
                 error = e;
             }
             finally
             {
                 // Finished is always set, so batch waits in SmartStartThreads end even after a
-                // failure.
+                // failure. It is set before the callback so the callback counts this job as done.
                 this.Finished = true;
+                lock(this.exporter) {
+                    exporter.AsyncTaskCallback();
+                }
             }
         }
         public void Publish(ArrayList list)

@@ -27,7 +27,7 @@ namespace AnalyzerExportFramework
                     asyncThreads.Add(new PDFAsync(this, task, timeout, showHeader, showFooter, showMargin, useClientSize));
                 }
                 this.SmartStartThreads();
-                while (!asyncThreadsComplete)
+                while (!asyncThreadsComplete && asyncThreads.Count > 0)
                 {
                     Thread.Sleep(200);
                 }

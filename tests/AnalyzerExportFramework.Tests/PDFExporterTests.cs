@@ -31,5 +31,19 @@ namespace AnalyzerExportFramework.Tests
 
             Assert.Equal(new PDFExporter().Save(tasks), parallel.Save(tasks));
         }
+
+        [Fact]
+        public void MultiCpuRethrowsTheErrorOfAFailingTask()
+        {
+            foreach (int threads in new[] { 1, 2 })
+            {
+                foreach (ExportTask[] tasks in new[] { new[] { WorkerTests.Task(null) }, new[] { WorkerTests.Task("<p>a</p>"), WorkerTests.Task(null) } })
+                {
+                    PDFExporter exporter = new PDFExporter();
+                    exporter.EnableMultiCPU = threads;
+                    Assert.Equal("html", Assert.Throws<ArgumentNullException>(() => exporter.Save(tasks)).ParamName);
+                }
+            }
+        }
     }
 }
