@@ -104,6 +104,19 @@ namespace AnalyzerExportFramework.Tests
         }
 
         [Fact]
+        public void XlsAndPptJobsReachTheServiceAsTheRefusedLicence()
+        {
+            WriteConfig("", "");
+            foreach (ExportJob.Type type in new[] { ExportJob.Type.XLS, ExportJob.Type.PPT })
+            {
+                ExportService service = Job(type, Task("<table><tr><td>1</td></tr></table>"));
+                RunWorker(service, "1");
+                Assert.Null(service.Result);
+                Assert.Contains("license is invalid", service.Error);
+            }
+        }
+
+        [Fact]
         public void PluginRewritesTheResultOrItsLoadFailureIsSubmitted()
         {
             WriteConfig("", typeof(AESPlugin).Assembly.Location);
