@@ -48,12 +48,15 @@ namespace AnalyzerExportFramework.Tests
         [Fact]
         public void TableSpecsGiveNumbersInTheirFormatAndTextHeaders()
         {
+            String image = Path.Combine(Path.GetTempPath(), "cell-image.png");
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(40, 30))
+                bitmap.Save(image, System.Drawing.Imaging.ImageFormat.Png);
             IWorkbook book = Save(Part("s", "Sales", Table(
                 "<td>##^table</td>",
                 "<td colspan=\"2\">Sales by region</td><td>##^column</td>",
                 "<td>##^row</td>",
                 "<td>Region</td><td>Country</td><td>" + Money + "##^fmtSales</td><td>" + Percent + "##^fmtShare</td>",
-                "<td>North</td><td>NO</td><td>1,234.5</td><td>0.25</td>",
+                "<td>North</td><td>NO</td><td>1,234.5</td><td>0.25</td><td style=\"background-image:url(" + image + ")\"></td>",
                 "<td>South</td><td>SE</td><td>-2,000</td><td>0.75</td>")));
             ISheet sheet = book.GetSheet("Sales");
 
@@ -67,6 +70,10 @@ namespace AnalyzerExportFramework.Tests
             Assert.Equal(NPOI.HSSF.Util.HSSFColor.Grey25Percent.Index, money.CellStyle.BottomBorderColor);
             Assert.Equal("#,#.0%;(#,#.0%)", sheet.GetRow(3).GetCell(3).CellStyle.GetDataFormatString());
             Assert.Equal("Sales", sheet.GetRow(1).GetCell(2).StringCellValue);
+            // A cell's background image becomes a picture in that cell, its row grown to hold it.
+            NPOI.SS.UserModel.IClientAnchor anchor = ((NPOI.HSSF.UserModel.HSSFPicture)((NPOI.HSSF.UserModel.HSSFPatriarch)sheet.DrawingPatriarch).Children.Single()).ClientAnchor;
+            Assert.Equal(new[] { 2, 4 }, new[] { anchor.Row1, anchor.Col1 });
+            Assert.Equal(30 * 72 / 96 + 4, sheet.GetRow(2).HeightInPoints);
             // The merged title keeps borders on its outer edges only.
             ICellStyle left = sheet.GetRow(0).GetCell(0).CellStyle, right = sheet.GetRow(0).GetCell(1).CellStyle;
             Assert.Equal(new[] { BorderStyle.Thin, BorderStyle.None, BorderStyle.Thin }, new[] { left.BorderLeft, left.BorderRight, left.BorderTop });
