@@ -194,7 +194,7 @@ namespace Aspose.Cells
         public RowCollection Rows { get; private set; }
         public ColumnCollection Columns { get; private set; }
 
-        static long Key(int row, int column)
+        internal static long Key(int row, int column)
         {
             return ((long)row << 20) | (uint)column;
         }

@@ -148,13 +148,13 @@ namespace Aspose.Cells
             int column = 0;
             foreach (HtmlNode td in tr.ChildNodes.Where(n => n.Name == "td" || n.Name == "th"))
             {
-                while (taken.Contains(((long)row << 20) | (uint)column))
+                while (taken.Contains(Cells.Key(row, column)))
                     column++;
                 int columns = Math.Max(1, td.GetAttributeValue("colspan", 1));
                 int rows = Math.Max(1, td.GetAttributeValue("rowspan", 1));
                 for (int r = row; r < row + rows; r++)
                     for (int c = column; c < column + columns; c++)
-                        taken.Add(((long)r << 20) | (uint)c);
+                        taken.Add(Cells.Key(r, c));
                 if (columns > 1 || rows > 1)
                     sheet.Cells.Merge(row, column, rows, columns);
 

@@ -37,12 +37,7 @@ namespace EO.Pdf
         {
             if (html == null)
                 throw new ArgumentNullException("html");
-            HtmlDocument dom = new HtmlDocument();
-            dom.LoadHtml(html);
-            List<String> lines = new List<String>();
-            StringBuilder line = new StringBuilder();
-            Collect(dom.DocumentNode, lines, line);
-            Flush(lines, line);
+            List<String> lines = TextLines(html);
 
             float width = options.PageSize.Width * 72, height = options.PageSize.Height * 72;
             RectangleF area = options.OutputArea;
@@ -66,13 +61,21 @@ namespace EO.Pdf
 
         static String Fill(String html, int page, int total)
         {
+            return String.Join(" ", TextLines(html.Replace("{page_number}", (page + 1).ToString()).Replace("{total_pages}", total.ToString())));
+        }
+
+        /// <summary>
+        /// The HTML's text with the tags dropped, one line per table row or block.
+        /// </summary>
+        static List<String> TextLines(String html)
+        {
+            HtmlDocument dom = new HtmlDocument();
+            dom.LoadHtml(html);
             List<String> lines = new List<String>();
             StringBuilder line = new StringBuilder();
-            HtmlDocument dom = new HtmlDocument();
-            dom.LoadHtml(html.Replace("{page_number}", (page + 1).ToString()).Replace("{total_pages}", total.ToString()));
             Collect(dom.DocumentNode, lines, line);
             Flush(lines, line);
-            return String.Join(" ", lines);
+            return lines;
         }
 
         static void Collect(HtmlNode node, List<String> lines, StringBuilder line)

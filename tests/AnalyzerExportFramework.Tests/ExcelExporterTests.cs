@@ -60,7 +60,7 @@ namespace AnalyzerExportFramework.Tests
                 "<td>South</td><td>SE</td><td>-2,000</td><td>0.75</td>")));
             ISheet sheet = book.GetSheet("Sales");
 
-            Assert.Equal(HSSFWorkbookType, book.GetType().Name);
+            Assert.Equal("HSSFWorkbook", book.GetType().Name);
             Assert.Equal(0, sheet.NumMergedRegions);
             Assert.DoesNotContain(Enumerable.Range(0, 4).SelectMany(r => sheet.GetRow(r).Cells), c => c.ToString().Contains("##^"));
             ICell money = sheet.GetRow(3).GetCell(2);
@@ -79,8 +79,6 @@ namespace AnalyzerExportFramework.Tests
             Assert.Equal(new[] { BorderStyle.Thin, BorderStyle.None, BorderStyle.Thin }, new[] { left.BorderLeft, left.BorderRight, left.BorderTop });
             Assert.Equal(new[] { BorderStyle.None, BorderStyle.Thin, BorderStyle.Thin }, new[] { right.BorderLeft, right.BorderRight, right.BorderBottom });
         }
-
-        const String HSSFWorkbookType = "HSSFWorkbook";
 
         [Fact]
         public void RowTableKeysItsFormatsByRowAndXlsxIsAsked()
