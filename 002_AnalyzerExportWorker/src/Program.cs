@@ -209,13 +209,12 @@ namespace AnalyzerExportWorker
             Boolean hasAppPlugin = false;
             foreach (Type type in assembly.GetExportedTypes())
             {
-                object plugin = Activator.CreateInstance(type);
-                // Every exported type is instantiated with a parameterless constructor before the
-                // check. A type without one makes CreateInstance throw out of this method.
-                // Matching uses ToString, which by default gives the full type name, and the first
-                // match wins.
-                if (plugin.ToString().IndexOf(".AESPlugin") != -1)
+                // Matching uses the type's ToString, the full type name that an instance's
+                // default ToString gives, and the first match wins. Only the match is instantiated,
+                // with a parameterless constructor, so other exported types need none.
+                if (type.ToString().IndexOf(".AESPlugin") != -1)
                 {
+                    object plugin = Activator.CreateInstance(type);
                     try
                     {
                         hasAppPlugin = true;

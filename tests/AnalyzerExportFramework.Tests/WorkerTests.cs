@@ -132,6 +132,13 @@ namespace AnalyzerExportFramework.Tests
     }
 
     /// <summary>
+    /// Exported ahead of the plugin: a type that can't be instantiated, which the worker passes by.
+    /// </summary>
+    public interface IExportedBesideThePlugin
+    {
+    }
+
+    /// <summary>
     /// A plugin as the worker finds it: a class named *.AESPlugin with main.
     /// </summary>
     public class AESPlugin
