@@ -526,7 +526,8 @@ namespace AnalyzerExportFramework
                 {
                     // Passing false stores the text as it is, so Aspose does not convert it into a
                     // number or a date.
-                    cell.PutValue(str.Substring(0, str.Length - 6), false);
+                    str = str.Substring(0, str.Length - 6);
+                    cell.PutValue(str, false);
                 }
                 if (str.IndexOf("&lt;") != -1 || str.IndexOf("&gt;") != -1)
                 {
@@ -618,10 +619,10 @@ namespace AnalyzerExportFramework
                             case CellValueType.IsNumeric:
                                 break;
                             case CellValueType.IsString:
-                                // In row mode, strings in data columns within rows rowStart to 5
-                                // become numbers only when the table marker carried "1". PutValue
-                                // with true lets Aspose convert them.
-                                if (this.measuresOnRow && col >= this.columnStart && row >= this.rowStart && row <= 5 && exportFormatCellAsNumber)
+                                // In row mode, untagged strings in data columns within rows rowStart
+                                // to 5 become numbers only when the table marker carried "1".
+                                // PutValue with true lets Aspose convert them.
+                                if (!text && this.measuresOnRow && col >= this.columnStart && row >= this.rowStart && row <= 5 && exportFormatCellAsNumber)
                                 {
                                         double value = 0;
                                         if (double.TryParse(txt, out value))

@@ -70,7 +70,7 @@ namespace AnalyzerExportFramework {
         }
         private bool isSheetNameExist(String sheetName) {
             foreach (Worksheet sheet in book.Worksheets) {
-                if (sheet.Name != null && sheet.Name.Equals(sheetName)) {
+                if (sheet.Name != null && sheet.Name.Equals(sheetName, StringComparison.OrdinalIgnoreCase)) {
                     return true;
                 }
             }
@@ -177,7 +177,7 @@ namespace AnalyzerExportFramework {
             if (isDashboard) {
                 int targetRow = dashboardBegin(sheetName);
                 copyFrom(sheet, targetRow);
-                int count = sheet.Cells.Rows.Count;
+                int count = sheet.Cells.MaxRow - sheet.Cells.MinRow + 1;
                 dashboardEnd(count);
             } else {
                 copyFrom(sheet, 0);

@@ -150,9 +150,12 @@ namespace Aspose.Cells
             this.cells = cells;
         }
 
+        /// <summary>
+        /// The rows held: each row with a cell or a height. Reading cells[r, c] makes a cell there.
+        /// </summary>
         public int Count
         {
-            get { return Math.Max(cells.MaxRow, cells.heights.Count == 0 ? -1 : cells.heights.Keys.Max()) + 1; }
+            get { return cells.map.Values.Select(c => c.Row).Concat(cells.heights.Keys).Distinct().Count(); }
         }
 
         public Row this[int index]
