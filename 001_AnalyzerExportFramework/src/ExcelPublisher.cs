@@ -176,8 +176,7 @@ namespace AnalyzerExportFramework {
         public void AddSheet(String sheetName, String partName, Worksheet sheet) {
             if (isDashboard) {
                 int targetRow = dashboardBegin(sheetName);
-                copyFrom(sheet, targetRow);
-                int count = sheet.Cells.MaxRow - sheet.Cells.MinRow + 1;
+                int count = copyFrom(sheet, targetRow);
                 dashboardEnd(count);
             } else {
                 copyFrom(sheet, 0);
@@ -186,11 +185,12 @@ namespace AnalyzerExportFramework {
             }
         }
 
-        private void copyFrom(Worksheet srcSheet, int targetRow) {
+        private int copyFrom(Worksheet srcSheet, int targetRow) {
             Worksheet sheet = CurrentSheet;
             // Copying starts at the source MinRow, so leading empty rows are not copied.
             int count = srcSheet.Cells.MaxRow - srcSheet.Cells.MinRow + 1;
             sheet.Cells.CopyRows(srcSheet.Cells, srcSheet.Cells.MinRow, targetRow, count);
+            return count;
         }
         protected void AdjustPictureCellSize(Worksheet sheet, Picture p) {
             int rowIndex = p.UpperLeftRow;
