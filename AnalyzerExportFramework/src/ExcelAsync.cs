@@ -92,11 +92,11 @@ namespace AnalyzerExportFramework
 
             if (task.html.IndexOf("<div legendItems=\"true\">") != -1)
             {
-                LegendItemsSizzer suzer = new LegendItemsSizzer();
+                LegendItemsSizzer legendSizzer = new LegendItemsSizzer();
                 // The legend block is cut out of the HTML before rendering, so it is left out of
                 // the image and is built as a separate sheet instead.
-                task.html = suzer.run(task.html);
-                string legendItems = suzer.Target;
+                task.html = legendSizzer.run(task.html);
+                string legendItems = legendSizzer.Target;
 
                 ExcelConverter ec = new ExcelConverter();
                 // If the legend fails to load, legend stays null and the images are still

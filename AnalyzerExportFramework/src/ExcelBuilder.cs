@@ -57,7 +57,7 @@ namespace AnalyzerExportFramework
                 // get the cell
                 Column col = sheet.Cells.Columns[c];
 
-                // after put piture the cell has new width
+                // after put picture the cell has new width
                 int width = pic.Width;
                 // The column width is always set to the picture width, capped at 20, so a narrow
                 // picture also makes its column narrower.

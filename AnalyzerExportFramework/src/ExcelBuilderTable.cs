@@ -111,16 +111,16 @@ namespace AnalyzerExportFramework
             {
                 for (int r = sheet.Cells.MinRow; r <= sheet.Cells.MaxRow; r++)
                 {
-                    Cell cell2 = sheet.Cells[r,formatStart];
-                    this.findFormatter(cell2,r);
+                    Cell cell = sheet.Cells[r,formatStart];
+                    this.findFormatter(cell,r);
                 }
             }
             else
             {
                 for (int c = sheet.Cells.MinColumn; c <= sheet.Cells.MaxColumn; c++)
                 {
-                    Cell cell2 = sheet.Cells[formatStart,c];
-                    this.findFormatter(cell2, c);
+                    Cell cell = sheet.Cells[formatStart,c];
+                    this.findFormatter(cell, c);
                 }
             }
         }
@@ -314,7 +314,7 @@ namespace AnalyzerExportFramework
                 // get the cell
                 Column col = sheet.Cells.Columns[c];
 
-                // after put piture the cell has new width
+                // after put picture the cell has new width
                 int width = pic.Width;
                 if (width > 20)
                     width = 20;
@@ -407,7 +407,7 @@ namespace AnalyzerExportFramework
             }
             catch (Exception)
             {
-                // alread un merge
+                // already unmerged
             }
         }
 

@@ -54,12 +54,12 @@ namespace AnalyzerExportFramework
             // skip wrapping. A fragment has its style blocks moved into a new head.
             if (html.Length < 6 || !html.Substring(0, 6).Equals("<html>"))
             {
-                StyleSizzer suzer = new StyleSizzer();
-                html = suzer.run(html);
+                StyleSizzer styleSizzer = new StyleSizzer();
+                html = styleSizzer.run(html);
 
                 StringBuilder txt = new StringBuilder();
                 txt.Append("<html><head>");
-                txt.Append(suzer.css);
+                txt.Append(styleSizzer.css);
                 txt.Append("</head><body>");
                 txt.Append(html);
                 txt.Append("</body></html>");
@@ -67,8 +67,8 @@ namespace AnalyzerExportFramework
             }
             // This runs on every input. Each cell background image becomes an <img>, and each
             // text-indent becomes leading &nbsp; spaces.
-            TdBackImageSizzer szer = new TdBackImageSizzer();
-            html = szer.run(html);
+            TdBackImageSizzer backImageSizzer = new TdBackImageSizzer();
+            html = backImageSizzer.run(html);
 
             return html;
         }

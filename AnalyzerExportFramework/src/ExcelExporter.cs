@@ -45,7 +45,7 @@ namespace AnalyzerExportFramework
                         asyncThreads.Add(wrk);
                     }
                 }
-                // process report in parararel threads
+                // process report in parallel threads
                 this.SmartStartThreads();
                 // Polls every 200 ms until all workers report completion, failed ones included.
                 // With no worker there is nothing to wait for. There is no separate time limit here.
