@@ -114,8 +114,6 @@ namespace AnalyzerExportFramework
                 images = pc.ConvertTaskToImage(task, timeout);
                 legend = null;
             }
-
-            pc = null;
         }
 
         private void processTable()

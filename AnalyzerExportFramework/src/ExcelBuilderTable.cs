@@ -27,7 +27,6 @@ namespace AnalyzerExportFramework
         private int columnStart = -1;
         private bool measuresOnRow = false;
         private bool exportFormatCellAsNumber = false;
-        static int findIndex;
 
         public ExcelBuilderTable(Worksheet sheet) : base(sheet)
         {
@@ -246,8 +245,7 @@ namespace AnalyzerExportFramework
         {
             // At most 4 blank rows are removed, one per pass. Each pass rescans from row 0 because
             // DeleteRow shifts the later rows up.
-            int j = 4;
-            for (int i = 0; i < j; i++)
+            for (int i = 0; i < 4; i++)
             {
                 for (int r = 0; r < sheet.Cells.Rows.Count; r++)
                 {
@@ -591,7 +589,7 @@ namespace AnalyzerExportFramework
                     // characters or fewer.
                     if (txt.Length > 15)
                     {
-                        findIndex = txt.IndexOf(" 12:00:00 AM");
+                        int findIndex = txt.IndexOf(" 12:00:00 AM");
                         if (findIndex != -1)
                         {
                             txt = txt.Remove(findIndex, 12);

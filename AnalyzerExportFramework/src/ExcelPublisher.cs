@@ -53,9 +53,8 @@ namespace AnalyzerExportFramework {
             }
 
 
-            int lastIndex = book.Worksheets.Count - 1;
             // This drops the trailing placeholder sheet.
-            book.Worksheets.RemoveAt(lastIndex);
+            book.Worksheets.RemoveAt(book.Worksheets.Count - 1);
             return book;
         }
         /// <summary>

@@ -45,7 +45,7 @@ namespace AnalyzerExportFramework {
             return results;
         }
         public override byte[] Save(ExportTask[] tasks) {
-            using (MemoryStream pdf = this.SaveToStream((ExportTask[])tasks, false, false, false, true)) {
+            using (MemoryStream pdf = this.SaveToStream(tasks, false, false, false, true)) {
                 // With no tasks, 95 stays below 96, so pages render unscaled.
                 int dpi = 95;
                 if (tasks.Length > 0) {

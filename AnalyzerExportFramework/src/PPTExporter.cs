@@ -16,7 +16,7 @@ namespace AnalyzerExportFramework {
         /// slide of its own, scaled to fit the slide and centred on it.
         /// </summary>
         public override byte[] Save(ExportTask[] tasks) {
-            using (MemoryStream pdf = this.SaveToStream((ExportTask[])tasks, false, false, false, true)) {
+            using (MemoryStream pdf = this.SaveToStream(tasks, false, false, false, true)) {
                 int dpi = 95;
                 if (tasks.Length > 0) {
                     dpi = tasks[0].ImageDPI;

@@ -12,7 +12,6 @@ namespace AnalyzerExportFramework
 
         public String getSpace()
         {
-            String nbsp = String.Empty;
             if (pixel > 0)
             {
                 // Each 8 pixels become one &nbsp; and any remainder is dropped, so 20px gives 2
@@ -23,7 +22,7 @@ namespace AnalyzerExportFramework
                     txt.Append("&nbsp;");
                 return txt.ToString();
             }
-            return nbsp;
+            return String.Empty;
         }
 
         protected override string onTargetFound(string target)
